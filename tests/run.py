@@ -15,7 +15,7 @@ TERMINAL = ".config/MetaQuotes/Terminal"
 FILES = TERMINAL + "/Common/Files"
 MT4, MT5 = TERMINAL + "/A1/MQL4/Experts", TERMINAL + "/B2/MQL5/Experts"
 CALGO = ["Documents/cAlgo/Data/cBots", "Documents/cAlgo/Sources/Robots"]
-GEAR, DOWNLOAD, REFRESH = (26, 394), (148, 32), (268, 32)
+MT4_BUTTON, GEAR, DOWNLOAD, REFRESH = (275, 44), (26, 394), (148, 32), (268, 32)
 
 
 def free_port():
@@ -63,6 +63,7 @@ class App:
 
     def wait_window(self):
         wait_for("the window", self.window)
+        time.sleep(2)  # the window takes input only once its first layout is done
 
     def click(self, point):
         subprocess.run(["xdotool", "mousemove", str(point[0]), str(point[1]), "click", "1"], env=self.env, check=True)
@@ -113,10 +114,28 @@ def test_radio_off_exits(app):
     assert "Notification: Bluetooth is OFF, Please Switch ON Bluetooth" in app.output(), app.output()
 
 
+def test_choice_holds_across_restart(app):
+    app.wait_window()
+    app.click(MT4_BUTTON)
+    clipboard = subprocess.run(["xclip", "-o", "-selection", "clipboard"], env=app.env, capture_output=True, text=True).stdout
+    assert clipboard == app.path(FILES + "/MKMT4.txt"), clipboard
+    app.send("1, 2")
+    written(app, FILES + "/MKMT4.txt", "1, 2\n")
+    assert not os.path.exists(app.path(FILES + "/MKMT5.txt"))
+    app.click(GEAR)
+    app.click(REFRESH)
+    app.proc.wait(timeout=30)
+    app.wait_window()
+    app.send("3, 4")
+    written(app, FILES + "/MKMT4.txt", "3, 4\n")
+    assert not os.path.exists(app.path(FILES + "/MKMT5.txt"))
+
+
 CASES = [
     (test_receives_key_text, [MT4, MT5, FILES], {"BLUETOOTH_PAIRED": "127.0.0.2=Test Phone"}),
     (test_no_terminal_exits, [".config"], {}),
     (test_radio_off_exits, [MT5, FILES], {"BLUETOOTH_RADIO": "Off"}),
+    (test_choice_holds_across_restart, [MT4, MT5, FILES], {}),
 ]
 
 
