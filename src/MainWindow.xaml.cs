@@ -36,7 +36,7 @@ namespace VelneLix
         string? filePathToWrite = null;
         private String remoteMachineName = "xyz";
         private BluetoothListener btListener;
-        private const string RobotsTxtUrl = "https://downloads.example/apps/robots/robots.json";
+        private static readonly string RobotsTxtUrl = Environment.GetEnvironmentVariable("ROBOTS_URL") ?? "https://downloads.example/apps/robots/robots.json";
         private bool isMessageRowShown = false;
 
 

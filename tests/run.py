@@ -1,5 +1,6 @@
 #!/usr/bin/env python3
 """Builds VelneLix, starts it under Xvfb the way README does (a fresh HOME a case) and checks what it does."""
+import json
 import os
 import signal
 import socket
@@ -14,6 +15,7 @@ APP = os.path.join(ROOT, "src", "bin", "Debug", "net10.0-desktop", "VelneLix")
 TERMINAL = ".config/MetaQuotes/Terminal"
 FILES = TERMINAL + "/Common/Files"
 MT4, MT5 = TERMINAL + "/A1/MQL4/Experts", TERMINAL + "/B2/MQL5/Experts"
+MT4_SECOND = TERMINAL + "/C3/MQL4/Experts"
 CALGO = ["Documents/cAlgo/Data/cBots", "Documents/cAlgo/Sources/Robots"]
 MT4_BUTTON, GEAR, DOWNLOAD, REFRESH = (275, 44), (26, 394), (148, 32), (268, 32)
 
@@ -131,12 +133,53 @@ def test_choice_holds_across_restart(app):
     assert not os.path.exists(app.path(FILES + "/MKMT5.txt"))
 
 
-CASES = [
-    (test_receives_key_text, [MT4, MT5, FILES], {"BLUETOOTH_PAIRED": "127.0.0.2=Test Phone"}),
-    (test_no_terminal_exits, [".config"], {}),
-    (test_radio_off_exits, [MT5, FILES], {"BLUETOOTH_RADIO": "Off"}),
-    (test_choice_holds_across_restart, [MT4, MT5, FILES], {}),
-]
+def download(app):
+    app.wait_window()
+    app.click(GEAR)
+    app.click(DOWNLOAD)
+    wait_for("the download", lambda: "Latest Robots Downloaded" in app.output())
+    out = app.output()
+    assert out.index("Notification: Robots Download Started") < out.index("Notification: Latest Robots Downloaded"), out
+    for folder in (MT4, MT4_SECOND):
+        assert read(app.path(folder + "/JalreNor.ex4")) == "ex4 robot"
+    assert read(app.path(CALGO[1] + "/JalreNor.algo")) == "algo robot"
+
+
+def test_download_robots(app):
+    download(app)
+    assert read(app.path(MT5 + "/JalreNor.ex5")) == "ex5 robot"
+
+
+def test_download_skips_missing_robot(app):
+    download(app)
+    assert not os.path.exists(app.path(MT5 + "/JalreNor.ex5"))
+
+
+def serve():
+    """Serves robots.json, robots-missing.json (its MT5 link names no file) and the robots on 127.0.0.1."""
+    folder, port = tempfile.mkdtemp(prefix="robots-"), free_port()
+    url = f"http://127.0.0.1:{port}"
+    for name in ("ex4", "ex5", "algo"):
+        with open(os.path.join(folder, "robot." + name), "w") as f:
+            f.write(name + " robot")
+    for name, mt5 in (("robots.json", "robot.ex5"), ("robots-missing.json", "missing.ex5")):
+        with open(os.path.join(folder, name), "w") as f:
+            json.dump({"path_mt4": url + "/robot.ex4", "path_mt5": url + "/" + mt5, "path_ctr": url + "/robot.algo"}, f)
+    server = subprocess.Popen([sys.executable, "-m", "http.server", "--bind", "127.0.0.1", str(port)], cwd=folder,
+                              stdout=subprocess.DEVNULL, stderr=subprocess.DEVNULL)
+    wait_for("the robots' server", lambda: socket.socket().connect_ex(("127.0.0.1", port)) == 0)
+    return server, url
+
+
+def cases(served):
+    return [
+        (test_receives_key_text, [MT4, MT5, FILES], {"BLUETOOTH_PAIRED": "127.0.0.2=Test Phone"}),
+        (test_no_terminal_exits, [".config"], {}),
+        (test_radio_off_exits, [MT5, FILES], {"BLUETOOTH_RADIO": "Off"}),
+        (test_choice_holds_across_restart, [MT4, MT5, FILES], {}),
+        (test_download_robots, [MT4, MT4_SECOND, MT5, FILES] + CALGO, {"ROBOTS_URL": served + "/robots.json"}),
+        (test_download_skips_missing_robot, [MT4, MT4_SECOND, MT5, FILES, CALGO[0]], {"ROBOTS_URL": served + "/robots-missing.json"}),
+    ]
 
 
 def main():
@@ -146,9 +189,10 @@ def main():
     xvfb = subprocess.Popen(["Xvfb", "-displayfd", str(write_fd), "-screen", "0", "1024x768x24"], pass_fds=[write_fd], stderr=subprocess.DEVNULL)
     os.close(write_fd)
     DISPLAY = ":" + os.read(read_fd, 16).decode().strip()
+    server, served = serve()
     passed = failed = 0
     try:
-        for test, dirs, env in CASES:
+        for test, dirs, env in cases(served):
             app = App(dirs, **env)
             try:
                 test(app)
@@ -163,6 +207,7 @@ def main():
                 app.close()
     finally:
         xvfb.terminate()
+        server.terminate()
     print(f"{passed} passed, {failed} failed")
     return 1 if failed else 0
 
