@@ -410,13 +410,11 @@ namespace VelneLix
                 await DownloadCTBot(pathCT);
                 await DownloadMT4Bot(pathMT4);
                 await DownloadMT5Bot(pathMT5);
+                sendNotification("Latest Robots Downloaded");
             }
             catch (Exception ex)
             {
                 sendExceptionNotification("452-Download-Robots : " + ex.Message);
-            }
-            finally {
-                sendNotification("Latest Robots Downloaded");
             }
         }
 
@@ -459,6 +457,7 @@ namespace VelneLix
                             Console.WriteLine("MQL4/Experts directories not found.");
                         }
                     } catch (Exception ex) {
+                        sendExceptionNotification("Error occurred while downloading files: " + ex.Message + ".");
                         Console.WriteLine("Error occurred while downloading files: " + ex.Message + ".");
                     }
             }
@@ -484,6 +483,7 @@ namespace VelneLix
                 }
                 catch (Exception ex)
                 {
+                    sendExceptionNotification("Error occurred while downloading files: " + ex.Message + ".");
                     System.Diagnostics.Debug.WriteLine("Error occurred while downloading files: " + ex.Message + ".");
                 }
             }
@@ -579,6 +579,7 @@ namespace VelneLix
             var builder1 = new AppNotificationBuilder()
               .AddText("Exception : " + message);
             var notificationManager1 = AppNotificationManager.Default;
+            notificationManager1.Show(builder1.BuildNotification());
 
         }
     }

@@ -133,11 +133,15 @@ def test_choice_holds_across_restart(app):
     assert not os.path.exists(app.path(FILES + "/MKMT5.txt"))
 
 
-def download(app):
+def click_download(app, shown):
     app.wait_window()
     app.click(GEAR)
     app.click(DOWNLOAD)
-    wait_for("the download", lambda: "Latest Robots Downloaded" in app.output())
+    wait_for(shown, lambda: shown in app.output())
+
+
+def download(app):
+    click_download(app, "Latest Robots Downloaded")
     out = app.output()
     assert out.index("Notification: Robots Download Started") < out.index("Notification: Latest Robots Downloaded"), out
     for folder in (MT4, MT4_SECOND):
@@ -153,6 +157,13 @@ def test_download_robots(app):
 def test_download_skips_missing_robot(app):
     download(app)
     assert not os.path.exists(app.path(MT5 + "/JalreNor.ex5"))
+    assert "Notification: Exception : Error downloading " + app.env["ROBOTS_URL"].replace("robots-missing.json", "missing.ex5") in app.output()
+
+
+def test_download_list_missing_is_no_success(app):
+    click_download(app, "Notification: Exception : 452-Download-Robots")
+    time.sleep(1)
+    assert "Latest Robots Downloaded" not in app.output(), app.output()
 
 
 def serve():
@@ -179,6 +190,7 @@ def cases(served):
         (test_choice_holds_across_restart, [MT4, MT5, FILES], {}),
         (test_download_robots, [MT4, MT4_SECOND, MT5, FILES] + CALGO, {"ROBOTS_URL": served + "/robots.json"}),
         (test_download_skips_missing_robot, [MT4, MT4_SECOND, MT5, FILES, CALGO[0]], {"ROBOTS_URL": served + "/robots-missing.json"}),
+        (test_download_list_missing_is_no_success, [MT5, FILES], {"ROBOTS_URL": served + "/none.json"}),
     ]
 
 
