@@ -97,6 +97,7 @@ namespace VelneLix
                     {
                         var btClient = new BluetoothClient();
                         List<InTheHand.Net.Sockets.BluetoothDeviceInfo> pairedDevices = btClient.PairedDevices.ToList<BluetoothDeviceInfo>();
+                        btClient.Close();
                         foreach (InTheHand.Net.Sockets.BluetoothDeviceInfo deviceInfo in pairedDevices)
                         {
                             string deviceAddress = deviceInfo.DeviceAddress.ToString();
@@ -111,6 +112,11 @@ namespace VelneLix
                         sendNotification("Bluetooth is OFF, Please Switch ON Bluetooth");
                         Application.Current.Exit();
                     }
+                }
+                else
+                {
+                    sendNotification("This System Does not have Bluetooth, Please Insert Bluetooth Adapter");
+                    Application.Current.Exit();
                 }
             }
             catch (Exception ex)
@@ -338,6 +344,7 @@ namespace VelneLix
                 catch (Exception ex)
                 {
                     sendExceptionNotification("Exception Line 381 - " + ex.Message);
+                    await Task.Delay(1000);
                 }
             }
         }
