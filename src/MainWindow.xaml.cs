@@ -36,7 +36,7 @@ namespace VelneLix
         string? filePathToWrite = null;
         private String remoteMachineName = "xyz";
         private BluetoothListener btListener;
-        private static readonly string RobotsTxtUrl = Environment.GetEnvironmentVariable("ROBOTS_URL") ?? "https://downloads.example/apps/robots/robots.json";
+        private static readonly string RobotsJsonUrl = Environment.GetEnvironmentVariable("ROBOTS_URL") ?? "https://downloads.example/apps/robots/robots.json";
         private bool isMessageRowShown = false;
 
 
@@ -241,10 +241,10 @@ namespace VelneLix
 
             }
 
-            String? currenPath = ApplicationData.Current.LocalSettings.Values[KEY_CURRENT_PATH] as string;
+            String? currentPath = ApplicationData.Current.LocalSettings.Values[KEY_CURRENT_PATH] as string;
 
 
-            if (currenPath == null)
+            if (currentPath == null)
             {
                 if (isCtraderAvailable)
                 {
@@ -275,7 +275,7 @@ namespace VelneLix
             }
             else
             {
-                if (currenPath == ctrPath)
+                if (currentPath == ctrPath)
                 {
                     symbolIconMt5.Visibility = Visibility.Collapsed;
                     symbolIconMt4.Visibility = Visibility.Collapsed;
@@ -283,14 +283,14 @@ namespace VelneLix
 
                 }
 
-                if (currenPath == mt4Path)
+                if (currentPath == mt4Path)
                 {
                     symbolIconMt5.Visibility = Visibility.Collapsed;
                     symbolIconMt4.Visibility = Visibility.Visible;
                     symbolIconCtr.Visibility = Visibility.Collapsed;
 
                 }
-                if (currenPath == mt5Path)
+                if (currentPath == mt5Path)
                 {
                     symbolIconMt5.Visibility = Visibility.Visible;
                     symbolIconMt4.Visibility = Visibility.Collapsed;
@@ -328,8 +328,8 @@ namespace VelneLix
                         {
                             remoteMachineName = client.RemoteMachineName;
                             String actualAddress = client.RemoteMachineName;
-                            String byUserName = actualAddress.Replace(":", "").Replace("(", "").Replace(")", "");
-                            String? storedName = ApplicationData.Current.LocalSettings.Values[byUserName] as string;
+                            String deviceAddress = actualAddress.Replace(":", "").Replace("(", "").Replace(")", "");
+                            String? storedName = ApplicationData.Current.LocalSettings.Values[deviceAddress] as string;
                             if (string.IsNullOrEmpty(storedName))
                                 deviceName.Text = actualAddress + " - Connected";
                             else
@@ -364,8 +364,7 @@ namespace VelneLix
 
                     if (!string.IsNullOrEmpty(receivedText))
                     {
-                        string encapsulatedText = receivedText.Replace(",", "").Replace(" ", "").Replace(".", "");
-                        lastMessage.Text = encapsulatedText;
+                        lastMessage.Text = receivedText.Replace(",", "").Replace(" ", "").Replace(".", "");
 
                         messageTime.Text = DateTime.Now.ToString(@"hh : mm : ss : fff tt");
 
@@ -401,7 +400,7 @@ namespace VelneLix
             {
                 using HttpClient client = new();
 
-                HttpResponseMessage response = await client.GetAsync(RobotsTxtUrl);
+                HttpResponseMessage response = await client.GetAsync(RobotsJsonUrl);
                 response.EnsureSuccessStatusCode();
                 string content = await response.Content.ReadAsStringAsync();
 
@@ -583,10 +582,10 @@ namespace VelneLix
         private static  void sendExceptionNotification(String message)
         {
 
-            var builder1 = new AppNotificationBuilder()
+            var builder = new AppNotificationBuilder()
               .AddText("Exception : " + message);
-            var notificationManager1 = AppNotificationManager.Default;
-            notificationManager1.Show(builder1.BuildNotification());
+            var notificationManager = AppNotificationManager.Default;
+            notificationManager.Show(builder.BuildNotification());
 
         }
     }
