@@ -96,9 +96,9 @@ namespace VelneLix
                     if (bluetoothRadio != null && bluetoothRadio.State == Windows.Devices.Radios.RadioState.On)
                     {
                         var btClient = new BluetoothClient();
-                        List<InTheHand.Net.Sockets.BluetoothDeviceInfo> pairedDevices = btClient.PairedDevices.ToList<BluetoothDeviceInfo>();
+                        List<BluetoothDeviceInfo> pairedDevices = btClient.PairedDevices.ToList();
                         btClient.Close();
-                        foreach (InTheHand.Net.Sockets.BluetoothDeviceInfo deviceInfo in pairedDevices)
+                        foreach (BluetoothDeviceInfo deviceInfo in pairedDevices)
                         {
                             string deviceAddress = deviceInfo.DeviceAddress.ToString();
                             ApplicationData.Current.LocalSettings.Values[deviceAddress] = deviceInfo.DeviceName;
@@ -369,7 +369,7 @@ namespace VelneLix
                         messageTime.Text = DateTime.Now.ToString(@"hh : mm : ss : fff tt");
 
                         // Create a StreamWriter to write to the file
-                        using (System.IO.StreamWriter? writer = new StreamWriter(filePathToWrite))
+                        using (StreamWriter writer = new StreamWriter(filePathToWrite))
                         {
                             // Write the string contents to the file
                             writer.WriteLine(receivedText);
@@ -380,7 +380,7 @@ namespace VelneLix
             }
             catch (Exception ex)
             {
-                sendExceptionNotification(ex.GetType()?.ToString() + " Exception Line 407 - " + ex.Message);
+                sendExceptionNotification(ex.GetType().ToString() + " Exception Line 407 - " + ex.Message);
             }
             finally
             {
@@ -563,8 +563,7 @@ namespace VelneLix
             String? rawValue = ApplicationData.Current.LocalSettings.Values[key] as string;
             if (!string.IsNullOrEmpty(rawValue))
             {
-                int intValue = int.Parse(rawValue);
-                return intValue;
+                return int.Parse(rawValue);
             }else return 0;
         
         
